@@ -54,10 +54,12 @@ public partial class MainWindowViewModel : ObservableObject
     public double ImgWidth => (Img?.PixelSize.Width ?? 0) * ScaleFactor;
     public double ImgHeight => (Img?.PixelSize.Height ?? 0) * ScaleFactor;
 
+    private TabItemViewModel? Tab => TabItems.ElementAtOrDefault(TabControlSelectedIndex);
+
     /// <summary>
     /// 当前标签页的图像
     /// </summary>
-    public SKBitmap? Image => TabItems.ElementAtOrDefault(TabControlSelectedIndex)?.Image;
+    public SKBitmap? Image => Tab?.Image;
 
     private double Sim => SimSelectedIndex < Sims.Length
         ? Sims[SimSelectedIndex]
@@ -71,13 +73,27 @@ public partial class MainWindowViewModel : ObservableObject
         Img = data is null ? null : new Bitmap(data.AsStream());
     }
 
+    /// <summary>
+    /// 选中第 index 页并显示; 序号不变时 (页已换) 也重新显示
+    /// </summary>
+    private void Select(int index)
+    {
+        if (TabControlSelectedIndex == index)
+        {
+            Show();
+        }
+        else
+        {
+            TabControlSelectedIndex = index;
+        }
+    }
+
     private void AddTab(string header, SKBitmap image)
     {
         TabItemViewModel? tab = null;
         tab = new TabItemViewModel(header, image, new RelayCommand(() => CloseTab(tab!)));
         TabItems.Add(tab);
-        TabControlSelectedIndex = TabItems.Count - 1;
-        Show();
+        Select(TabItems.Count - 1);
     }
 
     private void CloseTab(TabItemViewModel tab)
@@ -85,8 +101,7 @@ public partial class MainWindowViewModel : ObservableObject
         var index = TabItems.IndexOf(tab);
         var selected = TabControlSelectedIndex;
         TabItems.RemoveAt(index);
-        TabControlSelectedIndex = index < selected ? selected - 1 : Math.Min(selected, TabItems.Count - 1);
-        Show();
+        Select(index < selected ? selected - 1 : Math.Min(selected, TabItems.Count - 1));
     }
 
     /// <summary>
@@ -123,7 +138,7 @@ public partial class MainWindowViewModel : ObservableObject
         {
             Title = "保存图像",
             DefaultExtension = "png",
-            SuggestedFileName = Path.ChangeExtension(TabItems[TabControlSelectedIndex].Header, "png"),
+            SuggestedFileName = Path.ChangeExtension(Tab!.Header, "png"),
             FileTypeChoices = [FilePickerFileTypes.ImagePng]
         });
         if (file is not null)
@@ -149,7 +164,7 @@ public partial class MainWindowViewModel : ObservableObject
             canvas.RotateDegrees(90);
             canvas.DrawBitmap(src, 0, 0);
         }
-        TabItems[TabControlSelectedIndex].Image = dst;
+        Tab!.Image = dst;
         Show();
     });
 
@@ -167,6 +182,11 @@ public partial class MainWindowViewModel : ObservableObject
         return r.IsEmpty ? null : r;
     }
 
+    /// <summary>
+    /// 找色范围: 框选范围, 读不出时为整张图像
+    /// </summary>
+    private SKRectI Range(SKBitmap img) => ParseRect() ?? new SKRectI(0, 0, img.Width, img.Height);
+
     public RelayCommand CutImg_Click => field ??= new(() =>
     {
         if (ParseRect() is not { } r)
@@ -175,7 +195,7 @@ public partial class MainWindowViewModel : ObservableObject
         }
         using var part = new SKBitmap();
         Image!.ExtractSubset(part, r);
-        AddTab($"{Path.GetFileNameWithoutExtension(TabItems[TabControlSelectedIndex].Header)}_{r.Left}_{r.Top}.png", part.Copy());
+        AddTab($"{Path.GetFileNameWithoutExtension(Tab!.Header)}_{r.Left}_{r.Top}.png", part.Copy());
     });
 
     public AsyncRelayCommand Rect_Copy_Click => field ??= new(() => Copy(Rect));
@@ -259,7 +279,7 @@ public partial class MainWindowViewModel : ObservableObject
             return error;
         }
         var img = Image!;
-        var r = ParseRect() ?? new SKRectI(0, 0, img.Width, img.Height);
+        var r = Range(img);
         var range = $"{r.Left},{r.Top},{r.Right - 1},{r.Bottom - 1}";
         var size = $"{img.Width},{img.Height}";
         var sim = Sim.ToString("0.0#", CultureInfo.InvariantCulture);
@@ -307,7 +327,7 @@ public partial class MainWindowViewModel : ObservableObject
         {
             return MatchAt(first.X, first.Y) ? "true" : "false";
         }
-        var r = ParseRect() ?? new SKRectI(0, 0, img.Width, img.Height);
+        var r = Range(img);
         for (var y = r.Top; y < r.Bottom; y++)
         {
             for (var x = r.Left; x < r.Right; x++)
