@@ -11,6 +11,7 @@ global using System.Collections.ObjectModel;
 global using System.Linq;
 global using System.Runtime.InteropServices;
 global using System.Threading.Tasks;
+using System.Runtime.CompilerServices;
 
 
 namespace ScriptGraphicHelper.UserControls;
@@ -22,6 +23,9 @@ public partial class ColorInfos : UserControl
         InitializeComponent();
     }
 
+    // Rows already given their hover handler: a recycled row loads again and must not get another.
+    private readonly ConditionalWeakTable<DataGridRow, object> hookedRows = new();
+
     /// <summary>
     /// Shared by both grids. Hovering a row selects it, and that also updates CurrentIndex through
     /// the two-way SelectedIndex binding.
@@ -29,6 +33,10 @@ public partial class ColorInfos : UserControl
     private void DataGrid_LoadingRow(object? sender, DataGridRowEventArgs e)
     {
         var dataGrid = (DataGrid)sender!;
+        if (!hookedRows.TryAdd(e.Row, dataGrid))
+        {
+            return;
+        }
         e.Row.PointerEntered += (_, _) =>
         {
             // Read on pointer entry rather than at load, since a recycled row may show a different
