@@ -1,15 +1,16 @@
+using ScriptGraphicHelper.ViewModels;
+
 namespace ScriptGraphicHelper.Views
 {
-    public partial class HwndConfigWindow : Avalonia.Controls.Window
+    public partial class HwndConfigWindow : Window
     {
         public HwndConfigWindow()
         {
-            InitializeComponent(true);
-            this.WindowStartupLocation = global::Avalonia.Controls.WindowStartupLocation.CenterScreen;
-            global::Avalonia.Controls.ControlExtensions.FindControl<global::Avalonia.Controls.TreeView>((global::Avalonia.Controls.Control)this, "HwndInfos");
+            InitializeComponent();
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
             // The view model receives this window; the compiled bindings in the XAML expect an
             // HwndConfigViewModel here.
-            this.DataContext = (object)(new global::ScriptGraphicHelper.ViewModels.HwndConfigViewModel(this));
+            DataContext = new HwndConfigViewModel(this);
         }
     }
 }
