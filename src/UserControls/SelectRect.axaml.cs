@@ -3,7 +3,7 @@ namespace ScriptGraphicHelper.UserControls
     /// <summary>
     /// 选择框控件（覆盖层）
     /// </summary>
-    public partial class SelectRect : global::Avalonia.Controls.UserControl
+    public partial class SelectRect : UserControl
     {
         public static readonly Avalonia.StyledProperty<double> SelectWidthProperty =
             Avalonia.AvaloniaProperty.Register<SelectRect, double>(nameof(SelectWidth));
