@@ -41,8 +41,7 @@ public partial class ColorInfos : UserControl
         {
             // Read on pointer entry rather than at load, since a recycled row may show a different
             // item.
-            var index = e.Row.Index;
-            dataGrid.SelectedIndex = index;
+            dataGrid.SelectedIndex = e.Row.Index;
         };
     }
 }
